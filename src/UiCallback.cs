@@ -56,6 +56,14 @@ namespace HP.CUE.Unload
 			CE_ErrorVerify			= 9,
 		};
 
+		// The newest instance gets the messages of a new callback connection.
+		public UiCallback()
+		{
+			_instance			= this;
+			_callbackControl	= OnDemandInstall.CreateCallbackObject();
+			_callbackControl.UiEvent	+= new HPQUTILLib.UiEventHandler( OnUnloadEvent );
+		}
+
 		// tell the caller that unload has been initialized
 		// only used for interactive unload
 		public static void SignalInitialized()

@@ -107,7 +107,8 @@ namespace HP.CUE.Unload
                 _unloader.Stop();           // this removes progress display
                 // The COM object is released now rather than at garbage collection. Only the
                 // constructor creates _unloader, so members that use it cannot be used afterwards.
-                Marshal.ReleaseComObject( _unloader );
+                if( Marshal.IsComObject( _unloader ) )
+                    Marshal.ReleaseComObject( _unloader );
                 _unloader = null;
             }
             Log.Append( "Unloader", "EndUnload -- End" );
