@@ -214,9 +214,9 @@ namespace HP.CUE.Unload.Tests
 			string	id	= Guid.NewGuid().ToString( "N" );
 			Log.Append( "Test", id );
 			Assert.Contains( "[Test] " + id, File.ReadAllText( Path.Combine( Path.GetTempPath(), "HP.Utilities.log" ) ) );
-			Assert.Equal( "none", DeviceOptions.GetOption( id, "Key", "none" ) );
-			DeviceOptions.SetOption( id, "Key", "value" );
-			Assert.Equal( "value", DeviceOptions.GetOption( id, "Key", "none" ) );
+			Assert.Equal( "none", DeviceOptions.GetOption( "test-cam", "Never" + id, "none" ) );
+			DeviceOptions.SetOption( "test-cam", "Key", id );
+			Assert.Equal( id, DeviceOptions.GetOption( "test-cam", "Key", "none" ) );
 		}
 	}
 }
