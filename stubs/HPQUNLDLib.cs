@@ -173,11 +173,11 @@ namespace HPQUNLDLib
 
 			_newDates.Clear();
 			if( ConsumeIntent == 1 )
-				File.Delete( Path.Combine( _folder, "MISC", "INTENT.XML" ) );
+				File.Delete( MiscFile( "INTENT.XML" ) );
 			if( UpdateCameraTime == 1 )
 			{
 				Directory.CreateDirectory( Path.Combine( _folder, "MISC" ) );
-				File.WriteAllText( Path.Combine( _folder, "MISC", "CLOCK.TXT" ), DateTime.Now.ToString( TimeFormat, CultureInfo.InvariantCulture ) );
+				File.WriteAllText( MiscFile( "CLOCK.TXT" ), DateTime.Now.ToString( TimeFormat, CultureInfo.InvariantCulture ) );
 			}
 			Send( UNLOAD_DONE, null );
 		}
@@ -275,18 +275,21 @@ namespace HPQUNLDLib
 			return pictures;
 		}
 
+		// A file of the card's own, in its MISC folder.
+		private string MiscFile( string name )
+		{
+			return Path.Combine( _folder, "MISC", name );
+		}
+
 		private string Misc( string name )
 		{
-			string	file	= Path.Combine( _folder, "MISC", name );
-			return File.Exists( file ) ? File.ReadAllText( file ) : "";
+			return File.Exists( MiscFile( name ) ) ? File.ReadAllText( MiscFile( name ) ) : "";
 		}
 
 		private DateTime Clock()
 		{
-			string	file	= _folder == null ? null : Path.Combine( _folder, "MISC", "CLOCK.TXT" );
-			if( file == null || !File.Exists( file ) )
-				return DateTime.Now;
-			return DateTime.ParseExact( File.ReadAllText( file ).Trim(), TimeFormat, CultureInfo.InvariantCulture );
+			string	clock	= _folder == null ? "" : Misc( "CLOCK.TXT" );
+			return clock == "" ? DateTime.Now : DateTime.ParseExact( clock.Trim(), TimeFormat, CultureInfo.InvariantCulture );
 		}
 
 		private void Fail( int error )
