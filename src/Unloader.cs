@@ -469,8 +469,11 @@ namespace HP.CUE.Unload
             _unloader.ConsumeIntent         = GetUnloadOption( ("Interactive"),	"true" );
 
             string          subDirectory    = DeviceOptions.GetOption( _device, "UnloadSubdirectory", Res.StrDirNone );
-            // Only one subfolder mode is set. Month and date modes leave SubDirectory untouched,
-            // and any other text becomes the subfolder name.
+            // Only one subfolder mode is set, so the modes of an earlier run are cleared first.
+            // Any text other than the three modes becomes the subfolder name.
+            _unloader.CreateMonthSubFolders = 0;
+            _unloader.UnloadDateSubFolder   = 0;
+            _unloader.SubDirectory          = "";
             if	    ( subDirectory == Res.StrDirMonthTaken )    { _unloader.CreateMonthSubFolders = 1; }
 			else if ( subDirectory == Res.StrDirCurrentDate )   { _unloader.UnloadDateSubFolder = 1; }
 			else if ( subDirectory == Res.StrDirNone )          { _unloader.SubDirectory = ""; }

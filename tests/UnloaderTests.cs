@@ -72,9 +72,11 @@ namespace HP.CUE.Unload.Tests
 				new[] { "Trip", "Trip" },
 				new[] { Res.StrDirNone, "" },
 			};
+			// One Unloader for all runs: the mode is changed between them, as a user does.
+			Unloader	unloader	= Fresh( "test-cam" );
 			foreach( string[] mode in modes )
 			{
-				Unloader	unloader	= Fresh( "test-cam", "UnloadSubdirectory", mode[0] );
+				DeviceOptions.SetOption( "test-cam", "UnloadSubdirectory", mode[0] );
 				unloader.Initialize();
 				unloader.StartUnload();
 				Assert.True( File.Exists( Path.Combine( Out, mode[1], "IMG_0001.JPG" ) ), mode[0] );
