@@ -81,8 +81,10 @@ namespace HP.CUE.Unload
 			// -s suppresses regsvr32 dialogs. Waiting for exit makes the retry run after
 			// registration finishes. CommonDir is joined directly to the file name, so it must end
 			// with a path separator.
-			Process proc = Process.Start("regsvr32.exe", "-s \"" + commonDir + dll + ".dll\"");
-			proc.WaitForExit();
+			using( Process proc = Process.Start("regsvr32.exe", "-s \"" + commonDir + dll + ".dll\"") )
+			{
+				proc.WaitForExit();
+			}
 		}
 	}
 }
