@@ -460,13 +460,13 @@ namespace HP.CUE.Unload
 		
 		private void SetUnloadOptions()
 		{
-			_unloader.UseSyncronization	    = GetUnloadOption( ("SyncImages"),	"true" );
-			_unloader.DeleteAfterUnload	    = GetUnloadOption( ("Delete"),		"false" );
+			_unloader.UseSyncronization	    = GetUnloadOption( "SyncImages",	"true" );
+			_unloader.DeleteAfterUnload	    = GetUnloadOption( "Delete",		"false" );
 			_unloader.UpdateCameraTime		= _fixCameraDate ? 1 : 0;
 
             _unloader.BaseDirectory         = UnloadDirectory;
 
-            _unloader.ConsumeIntent         = GetUnloadOption( ("Interactive"),	"true" );
+            _unloader.ConsumeIntent         = GetUnloadOption( "Interactive",	"true" );
 
             string          subDirectory    = DeviceOptions.GetOption( _device, "UnloadSubdirectory", Res.StrDirNone );
             // Only one subfolder mode is set, so the modes of an earlier run are cleared first.
